@@ -12,7 +12,7 @@ namespace ChangePassword1
             {
                 // At most two attempts: the second runs only if the first left the connection
                 // closed, so an open connection or two failures both end the loop.
-                for (int i = 0; i < 2 && cn.State == System.Data.ConnectionState.Closed; i++)
+                for (int i = 0; i < 2 && cn.State == ConnectionState.Closed; i++)
                 {
 
                     try
